@@ -15,12 +15,8 @@ using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using ContactShare.Resources;
-using SDKSample.Constants;
-using SDKSample.DataStorage;
 using System.IO;
 using System.Xml.Serialization;
-using SDKSample.Helpers;
 using WindowsPhoneRecipes;
 using System.Xml;
 

@@ -68,7 +68,7 @@ namespace ContactShare
                 // Handle "Unnamed" text that gets changed to whatever the device language is
                 if (0 >= value.Length)
                 {
-                    value = Localization.Resource.NwwpVCardShareReceivedUnnamedText;
+                    value = Localization.Resource.ZenraviaVCardShareReceivedUnnamedText;
                 }
 
                 if (value != _receivedcarddisplayname)
@@ -93,7 +93,7 @@ namespace ContactShare
                 {
                     // Example: with the field " +abc", the UI shows the localized prefix followed
                     // by " +abc".
-                    return (Localization.Resource.NwwpVcardShareReceivedCardsFromText + _receivedcardsecondaryText); 
+                    return (Localization.Resource.ZenraviaVcardShareReceivedCardsFromText + _receivedcardsecondaryText); 
                 }
                 
                 return _receivedcardsecondaryText;

@@ -18,7 +18,7 @@ namespace ContactShare
             // Buttons[0] is assumed to be the send button; SetAppBarButtonState also relies on it
             // being first.
             ApplicationBarIconButton button = base.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
-            button.Text = Localization.Resource.NwwpVcardShareSendButtonText;
+            button.Text = Localization.Resource.ZenraviaVcardShareSendButtonText;
         }
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
@@ -453,13 +453,13 @@ namespace ContactShare
             switch (kind)
             {
                 case EmailAddressKind.Personal :                    
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListEmailText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListEmailText;
                     break;
                 case EmailAddressKind.Work :
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListEmail2Text;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListEmail2Text;
                     break;
                 case EmailAddressKind.Other :
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListEmail3Text;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListEmail3Text;
                     break;
             }
             return _kind;
@@ -487,13 +487,13 @@ namespace ContactShare
             switch (kind)
             {
                 case AddressKind.Home:
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListHomeAddressText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListHomeAddressText;
                     break;
                 case AddressKind.Work:
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListWorkAddressText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListWorkAddressText;
                     break;
                 case AddressKind.Other:
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListOtherAddressText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListOtherAddressText;
                     break;
             }
             return _kind;
@@ -517,27 +517,27 @@ namespace ContactShare
             switch (kind)
             {
                 case PhoneNumberKind.Mobile:
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListMobilePhoneText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListMobilePhoneText;
                     break;
                 case PhoneNumberKind.Home:
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListhHomePhoneText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListhHomePhoneText;
                     break;
                 case PhoneNumberKind.Work:
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListWorkPhoneText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListWorkPhoneText;
                     break;
                 case PhoneNumberKind.WorkFax:
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListWorkFaxText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListWorkFaxText;
                     break;
                 case PhoneNumberKind.HomeFax:
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListHomeFaxText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListHomeFaxText;
                     break;
                 case PhoneNumberKind.Pager:
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListPagerText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListPagerText;
                     break;
                 // Company numbers share the work-phone label, so the two kinds look alike in the
                 // list.
                 case PhoneNumberKind.Company:
-                    _kind = Localization.Resource.NwwpVCardSharePickDetailsDialogListWorkPhoneText;
+                    _kind = Localization.Resource.ZenraviaVCardSharePickDetailsDialogListWorkPhoneText;
                     break;
                 default:
                     // Kinds with no localized label fall back to this fixed English text.

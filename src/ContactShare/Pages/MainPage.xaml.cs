@@ -128,11 +128,11 @@ namespace ContactShare
             // The buttons and menu items are created once here and only attached later by the
             // pivot and selection-mode handlers.
             RcvdPivotItemDeleteButton = new ApplicationBarIconButton(new Uri("\\icons\\appbar.delete.rest.png", UriKind.Relative));
-            RcvdPivotItemDeleteButton.Text = Resource.NwwpVcardShareReceivedCardsPopupMenuText;
+            RcvdPivotItemDeleteButton.Text = Resource.ZenraviaVcardShareReceivedCardsPopupMenuText;
             RcvdPivotItemDeleteButton.Click += new EventHandler(RcvdPivotItemDeleteButton_Click);
-            RcvdPivotItemSelectAllMenu = new ApplicationBarMenuItem(Resource.NwwpVcardShareReceivedCardsMenuSelectText);
+            RcvdPivotItemSelectAllMenu = new ApplicationBarMenuItem(Resource.ZenraviaVcardShareReceivedCardsMenuSelectText);
             RcvdPivotItemSelectAllMenu.Click += new EventHandler(RcvdPivotItemSelectAllMenu_Click);
-            ApplicationBarAboutItem = new ApplicationBarMenuItem(Resource.NwwpVcardShareAboutButtonText);
+            ApplicationBarAboutItem = new ApplicationBarMenuItem(Resource.ZenraviaVcardShareAboutButtonText);
             ApplicationBarAboutItem.Click += new EventHandler(ApplicationBarAboutItem_Click);
 
             // No buttons or menu items are added yet; Pivot_SelectionChanged_1 fills the bar when
