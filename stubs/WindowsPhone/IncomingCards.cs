@@ -21,6 +21,8 @@ namespace PhoneStandIn
         /// <summary>
         /// A card arrives from a number: the file is stored in the INCOMING folder under its own
         /// name (a.vcf, then a-2.vcf, ...) and a record is appended (time now, name from its FN line).
+        /// The record holds the number as the message carries it, without a leading '+' (the app
+        /// shows one before it).
         /// </summary>
         public static void Receive(string number, string cardFile)
         {
@@ -44,7 +46,7 @@ namespace PhoneStandIn
             XDocument doc = File.Exists(records) ? XDocument.Load(records) : new XDocument(new XElement("incoming"));
             doc.Root.Add(new XElement("card",
                 new XAttribute("time", time),
-                new XAttribute("number", number),
+                new XAttribute("number", number.TrimStart('+')),
                 new XAttribute("name", cardName),
                 new XAttribute("file", Folder + "\\" + name)));
             Directory.CreateDirectory(Path.GetDirectoryName(records));

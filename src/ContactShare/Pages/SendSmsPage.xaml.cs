@@ -496,8 +496,8 @@ namespace ContactShare.Pages
                 }
                 else if (1 < NumberOfMessages())
                 {
-                    // The "%0" in the localized text is replaced by the count.
-                    RecipientAmountText.Text = Localization.Resource.ZenraviaVCardShareSendVcardMessageDialogMessageAmountText.Replace("%0", NumberOfMessages().ToString());
+                    // The "%s" in the localized text is replaced by the count.
+                    RecipientAmountText.Text = Localization.Resource.ZenraviaVCardShareSendVcardMessageDialogMessageAmountText.Replace("%s", NumberOfMessages().ToString());
                 }
                 else
                 {
@@ -966,7 +966,7 @@ namespace ContactShare.Pages
                 }
                 else if (1 < NumberOfMessages())
                 {
-                    RecipientAmountText.Text = Localization.Resource.ZenraviaVCardShareSendVcardMessageDialogMessageAmountText.Replace("%0", NumberOfMessages().ToString());
+                    RecipientAmountText.Text = Localization.Resource.ZenraviaVCardShareSendVcardMessageDialogMessageAmountText.Replace("%s", NumberOfMessages().ToString());
                 }
                 else
                 {
