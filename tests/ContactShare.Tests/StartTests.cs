@@ -17,6 +17,7 @@ namespace ContactShare.Tests
                 Assert.Contains("progress: off", screen);
                 Assert.Contains("phone: tile updated: background TileEmpty.png", output);
                 Assert.Contains("phone: scheduled action added: contactsSharePeriodicAgent", output);
+                Assert.Contains("phone: scheduled action launched for test: contactsSharePeriodicAgent in 60 s", output);
             }
         }
     }
