@@ -178,6 +178,7 @@ namespace PhoneHost
 
         private static void Type(TextBox box, string text)
         {
+            box.RaiseGotFocus();
             foreach (char c in text)
             {
                 int caret = Math.Min(box.SelectionStart, box.Text.Length);
@@ -196,6 +197,7 @@ namespace PhoneHost
 
         private static void Key(TextBox box, string key)
         {
+            box.RaiseGotFocus();
             switch (key)
             {
                 case "Back":

@@ -95,24 +95,8 @@ namespace System.Windows.Controls
         }
     }
 
-    public class UserControl : Control
+    public class UserControl : ContentControl
     {
-        private UIElement content;
-
-        public UIElement Content
-        {
-            get { return content; }
-            set
-            {
-                content = value;
-                if (value is FrameworkElement fe) fe.ParentElement = this;
-            }
-        }
-
-        internal override IEnumerable<FrameworkElement> Below
-        {
-            get { return content is FrameworkElement fe ? new[] { fe } : Enumerable.Empty<FrameworkElement>(); }
-        }
     }
 
     public class ScrollViewer : ContentControl

@@ -140,14 +140,14 @@ namespace Microsoft.Phone.Controls
     {
         public static ContextMenu GetContextMenu(DependencyObject element)
         {
-            return ((FrameworkElement)element).ContextMenu?.Menu as ContextMenu;
+            return ((FrameworkElement)element).ContextMenu as ContextMenu;
         }
 
         /// <summary>The menu takes its data context from the element it belongs to.</summary>
         public static void SetContextMenu(DependencyObject element, ContextMenu value)
         {
             var owner = (FrameworkElement)element;
-            owner.ContextMenu = new ContextMenuHolder { Menu = value };
+            owner.ContextMenu = value;
             value.ParentElement = owner;
         }
     }

@@ -48,9 +48,13 @@ namespace System.Windows
             Tap?.Invoke(this, new GestureEventArgs { OriginalSource = this });
         }
 
-        internal void RaiseKeyUp(Key key)
+        internal void RaiseGotFocus()
         {
             GotFocus?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+        }
+
+        internal void RaiseKeyUp(Key key)
+        {
             KeyUp?.Invoke(this, new KeyEventArgs(key) { OriginalSource = this });
         }
     }
@@ -98,7 +102,7 @@ namespace System.Windows
             }
         }
 
-        internal ContextMenuHolder ContextMenu;
+        internal FrameworkElement ContextMenu;
 
         /// <summary>The elements below this one, as the host walks them.</summary>
         internal virtual IEnumerable<FrameworkElement> Below { get { return Enumerable.Empty<FrameworkElement>(); } }
@@ -110,7 +114,7 @@ namespace System.Windows
             {
                 if (!child.hasDataContext) child.RefreshBindings();
             }
-            if (ContextMenu != null) ContextMenu.Menu.RefreshBindings();
+            ContextMenu?.RefreshBindings();
         }
 
         public object FindName(string name)
@@ -137,12 +141,6 @@ namespace System.Windows
             }
             return Application.Current?.Resources[key];
         }
-    }
-
-    /// <summary>Holds a context menu attached to an element (the toolkit's ContextMenuService).</summary>
-    internal sealed class ContextMenuHolder
-    {
-        public FrameworkElement Menu;
     }
 
     public class ResourceDictionary : IEnumerable

@@ -279,7 +279,6 @@ namespace System.Windows
                     case Panel panel: panel.Children.Add((UIElement)child); break;
                     case ItemsControl items: items.Items.Add(child); items.Refresh(); break;
                     case ContentControl content: content.Content = child; break;
-                    case UserControl user: user.Content = (UIElement)child; break;
                     case ApplicationBar bar: bar.Buttons.Add(child); break;
                     default: throw new InvalidOperationException(parent.GetType() + " cannot hold " + e.Name.LocalName);
                 }
