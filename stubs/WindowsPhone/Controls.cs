@@ -13,11 +13,7 @@ using System.Windows.Navigation;
 
 namespace System.Windows.Controls
 {
-    public enum Orientation { Vertical, Horizontal }
-
     public enum SelectionMode { Single, Multiple, Extended }
-
-    public enum TextWrapping { NoWrap, Wrap }
 
     /// <summary>A list of child elements that sets their parent.</summary>
     public class UIElementCollection : Collection<UIElement>
@@ -56,7 +52,6 @@ namespace System.Windows.Controls
 
     public class StackPanel : Panel
     {
-        public Orientation Orientation { get; set; }
     }
 
     public class Control : FrameworkElement
@@ -121,8 +116,6 @@ namespace System.Windows.Controls
         public TextDecorationCollection TextDecorations { get; set; }
 
         public Brush Foreground { get; set; }
-
-        public TextWrapping TextWrapping { get; set; }
     }
 
     public class TextChangedEventArgs : RoutedEventArgs
@@ -149,8 +142,6 @@ namespace System.Windows.Controls
         }
 
         public int SelectionStart { get; set; }
-
-        public TextWrapping TextWrapping { get; set; }
 
         public event TextChangedEventHandler TextChanged;
     }

@@ -177,11 +177,6 @@ namespace PhoneStandIn
             if (!timers.Contains(timer)) timers.Add(timer);
         }
 
-        public void RemoveTimer(DispatcherTimer timer)
-        {
-            timers.Remove(timer);
-        }
-
         /// <summary>Runs the queue and the timers that fall due in the given span of the timers' clock.</summary>
         public void Wait(TimeSpan span)
         {

@@ -90,8 +90,6 @@ namespace System.Windows.Navigation
 
         public IEnumerable<JournalEntry> BackStack { get { return frame.BackStack; } }
 
-        public Uri CurrentSource { get { return frame.CurrentSource; } }
-
         public bool Navigate(Uri source)
         {
             return frame.Navigate(source);

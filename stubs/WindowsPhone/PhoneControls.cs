@@ -22,8 +22,6 @@ namespace Microsoft.Phone.Controls
         private int selectedIndex;
         private bool raised;
 
-        public object Title { get; set; }
-
         public int SelectedIndex
         {
             get { return selectedIndex; }
@@ -70,8 +68,6 @@ namespace Microsoft.Phone.Controls
         public DataTemplate ItemTemplate { get; set; }
 
         public DataTemplate GroupHeaderTemplate { get; set; }
-
-        public bool IsFlatList { get; set; }
 
         public IEnumerable ItemsSource
         {

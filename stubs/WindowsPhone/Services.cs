@@ -19,8 +19,6 @@ namespace Microsoft.Phone.Tasks
     public class TaskEventArgs : EventArgs
     {
         public TaskResult TaskResult { get; set; }
-
-        public Exception Error { get; set; }
     }
 
     public class PhoneNumberResult : TaskEventArgs
@@ -142,10 +140,6 @@ namespace Microsoft.Devices
         {
             Handset.Say("vibrate " + duration.TotalMilliseconds + " ms");
         }
-
-        public void Stop()
-        {
-        }
     }
 }
 
@@ -206,11 +200,6 @@ namespace Microsoft.Phone.InteropServices
         public IntPtr AddrOfPinnedObject()
         {
             return handle.AddrOfPinnedObject();
-        }
-
-        public void Free()
-        {
-            handle.Free();
         }
     }
 }

@@ -90,8 +90,6 @@ namespace Microsoft.Phone.Shell
         public bool IsVisible { get; set; }
 
         public bool IsIndeterminate { get; set; }
-
-        public string Text { get; set; }
     }
 
     public static class SystemTray
@@ -119,8 +117,6 @@ namespace Microsoft.Phone.Shell
     public class StandardTileData : ShellTileData
     {
         public Uri BackgroundImage { get; set; }
-
-        public string Title { get; set; }
     }
 
     /// <summary>The app's one tile on the start screen; an update is printed.</summary>

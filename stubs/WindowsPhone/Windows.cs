@@ -69,8 +69,6 @@ namespace System.Windows
 
         public string Name { get; set; }
 
-        public object Tag { get; set; }
-
         public XmlLanguage Language { get; set; }
 
         public ResourceDictionary Resources { get; } = new ResourceDictionary();
@@ -282,8 +280,6 @@ namespace System.Windows.Input
         }
 
         public Key Key { get; private set; }
-
-        public bool Handled { get; set; }
     }
 
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);
@@ -396,20 +392,11 @@ namespace System.Windows.Threading
 
         public TimeSpan Interval { get; set; }
 
-        public bool IsEnabled { get; private set; }
-
         public event EventHandler Tick;
 
         public void Start()
         {
-            IsEnabled = true;
             Handset.Ui.AddTimer(this);
-        }
-
-        public void Stop()
-        {
-            IsEnabled = false;
-            Handset.Ui.RemoveTimer(this);
         }
 
         internal void RaiseTick()
