@@ -84,11 +84,13 @@ namespace contact_com
         public static void save_attachment_bytes(string file_name, byte[] bytes)
         {
             string dir = attachment_directory + file_name;
-            // The array is pinned so native code can read it in place through the address.
+            // The array is pinned so native code can read it in place through the address, and
+            // released once the call returns.
             Microsoft.Phone.InteropServices.GCHandle handle = Microsoft.Phone.InteropServices.GCHandle.Alloc(bytes, GCHandleType.Pinned);
             IntPtr buffer = handle.AddrOfPinnedObject();
             // The length is passed in bytes, taken from the array.
             service.save_bytes(dir, buffer, (uint)bytes.Length);
+            handle.Free();
         }
 
         public static void remove_saved_attachment(string file_name)

@@ -166,12 +166,14 @@ namespace nsh_com
             // call with a large enough buffer, i.e. call once and see how many you get back
             // since service is probably down repeated calls are not recommended
             uint[] temp = new uint[1024];
-            // The array is pinned so its address stays fixed while native code writes into it.
+            // The array is pinned so its address stays fixed while native code writes into it, and
+            // released once the call returns.
             Microsoft.Phone.InteropServices.GCHandle handle = Microsoft.Phone.InteropServices.GCHandle.Alloc(temp, GCHandleType.Pinned);
             IntPtr buffer_ptr = handle.AddrOfPinnedObject();
             uint real_output_size;
             // Native code writes at most 1024 entries and reports how many it actually wrote.
             service.message_list(buffer_ptr, 1024, out real_output_size);
+            handle.Free();
             list = new uint[real_output_size];
             // Only the reported count is copied, so 3 written entries give a 3-element array. A
             // count above 1024 would index past temp and throw.
@@ -205,8 +207,10 @@ namespace nsh_com
             IntPtr e_buffer_ptr = e_handle.AddrOfPinnedObject();
             uint real_output_size;
             // Native code fills both pinned buffers with up to 256 entries and reports how many
-            // datagrams it described.
+            // datagrams it described; then both are released.
             service.message_status(descriptor, s_buffer_ptr, e_buffer_ptr, 256, out real_output_size);
+            s_handle.Free();
+            e_handle.Free();
             status = new datagram_status_t[real_output_size];
             error_code = new uint[real_output_size];
             for (uint i = 0; i < real_output_size; i++) {

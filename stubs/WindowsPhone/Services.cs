@@ -201,6 +201,11 @@ namespace Microsoft.Phone.InteropServices
         {
             return handle.AddrOfPinnedObject();
         }
+
+        public void Free()
+        {
+            handle.Free();
+        }
     }
 }
 
