@@ -23,7 +23,7 @@ namespace ContactShare.Tests
                 Assert.Contains("buttons: Send (disabled)", screens[3]);
                 Assert.Contains("buttons: Send;", screens[4]);
                 Assert.Contains("phone: launch app://5B04B775-356B-4AA0-AAF8-6491FFEA5614/ShareContent?ShareMethod=1"
-                    + "&Attachments=/Application Data/Public/Nokia/Contact/Outgoing/Attachment/AnnaBerg.vcf&AttachmentCount=1&Subject=VCARD: Anna Berg", output);
+                    + "&Attachments=/Application Data/Public/Nokia/Contact/Outgoing/Attachment/AnnaBerg.vcf&AttachmentCount=1&Subject=VCARD%3A%20Anna%20Berg", output);
                 Assert.Contains("screen: /Pages/MainPage.xaml", Host.LastScreen(output));
 
                 // The send-by page passed on the way back did nothing, so the attachment is still there.
@@ -46,15 +46,15 @@ namespace ContactShare.Tests
                     + "<phone kind=\"Pager\">5</phone><phone kind=\"HomeFax\">6</phone><phone kind=\"WorkFax\">7</phone>"
                     + "<address kind=\"Work\" line1=\"Main St 1\" line2=\"Suite 5\" building=\"Tower\" floor=\"3\" city=\"Oulu\" state=\"PP\" postal=\"90100\" country=\"Finland\"/>"
                     + "<address kind=\"Other\" line1=\"PO Road\" city=\"Espoo\"/>"
-                    + "<birthday>2001-02-03</birthday><note>first&#13;second</note></contact>"
+                    + "<company name=\"Doe Ltd\"/><birthday>2001-02-03</birthday><note>first&#13;second</note></contact>"
                     + "<contact first=\"伟\" last=\"张\" display=\"张伟\"><phone kind=\"Mobile\">8</phone></contact></contacts>");
 
                 host.Run(string.Join("\n", "select contactListGroups 0",
-                    "select phoneNumGroup 1", "select phoneNumGroup 2", "select phoneNumGroup 3", "select phoneNumGroup 4",
+                    "select phoneNumGroup 1", "select phoneNumGroup 2", "select companyList 0", "select phoneNumGroup 4",
                     "select phoneNumGroup 5", "select phoneNumGroup 6", "select addressBox 0", "select addressBox 1",
                     "select birthdayBox 0", "select notesBox 0", "select picBox 0", "appbar Send", "tap EmailBlock"));
 
-                // Spaces, '\', '/' and '#' are dropped from the file name.
+                // Spaces, '\', '/' and '#' are dropped from the file name; the company brings its phone number.
                 string card = File.ReadAllText(host.FilesIn("Attachment").Single(f => f.EndsWith("/JohnDoeX.vcf")));
                 Assert.Contains("TEL;CELL;VOICE:1\nTEL;HOME;VOICE:2\nTEL;WORK;VOICE:3\nTEL;WORK;VOICE:4\nTEL;PAGER:5\nTEL;HOME;FAX:6\nTEL;WORK;FAX:7\n", card);
                 Assert.Contains("ADR;WORK;ENCODING=8BIT;CHARSET=UTF-8:;Tower 3;Main St 1 Suite 5;Oulu;PP;90100;Finland\n", card);

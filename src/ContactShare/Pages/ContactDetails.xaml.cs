@@ -152,7 +152,7 @@ namespace ContactShare
                     App.cardData.SelectedCompanies.Add(_selectedCompanyName);
                 }
                 
-                foreach (ContactPhoneNumber phoneNumber in App.cardData.SelectedPhoneNumbers)
+                foreach (ContactPhoneNumber phoneNumber in App.con.PhoneNumbers)
                 {
                     if (PhoneNumberKind.Company == phoneNumber.Kind)
                     {

@@ -63,7 +63,7 @@ namespace ContactShare.Pages
                     // unescaped, which is why GetFileName strips spaces, slashes and '#'.
                     string attachment = @"\Application Data\Public\Nokia\Contact\Outgoing\Attachment\".Replace('\\', '/') + sFile;
                     string param = @"app://5B04B775-356B-4AA0-AAF8-6491FFEA5614/ShareContent?ShareMethod=1&Attachments={0}&AttachmentCount=1&Subject={1}";
-                    string uri = string.Format(param, attachment, "VCARD: " + App.cardData.ContactName);
+                    string uri = string.Format(param, attachment, Uri.EscapeDataString("VCARD: " + App.cardData.ContactName));
                     // Set before the launch, so the flag is already true when this page is
                     // navigated to again.
                     NavigationFromEmail = true;
@@ -71,6 +71,8 @@ namespace ContactShare.Pages
                 }
                 catch
                 {
+                    // Nothing was launched, so a later visit shows this page again.
+                    NavigationFromEmail = false;
                 }
             }
             catch
