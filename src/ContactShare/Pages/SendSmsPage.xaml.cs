@@ -468,11 +468,10 @@ namespace ContactShare.Pages
                 string unfinishedEntry = LastUnfinishedEntry();
                 if (0 < unfinishedEntry.Length)
                 {
-                    // The fragment is trimmed, so this cut assumes the text does not end in spaces
-                    // after it.
+                    // The fragment may be trimmed, so the cut starts where it stands, dropping any
+                    // spaces after it too.
                     RecipientText.Text = RecipientText.Text.Remove(
-                                            RecipientText.Text.Length -
-                                            unfinishedEntry.Length
+                                            RecipientText.Text.LastIndexOf(unfinishedEntry, StringComparison.Ordinal)
                                         );
                 }
 
@@ -568,6 +567,8 @@ namespace ContactShare.Pages
                 var limit = (UniqueRecipients().Count * datagrams) * 10;
                 for (int j = 0; j <= limit; j++)
                 {
+                    // Set again each pass; any datagram still pending clears it.
+                    working = true;
                     foreach (uint messageId in messageIds)
                     {
                         nsh_com.nsh_com_service_t.message_status(messageId, out s, out messages);
@@ -589,10 +590,6 @@ namespace ContactShare.Pages
                                      nsh_com.nsh_com_service_t.datagram_status_t.sending == s[i])
                             {
                                 working = false;
-                            }
-                            else
-                            {
-                                working = true;
                             }
                         }
                     }
@@ -817,9 +814,10 @@ namespace ContactShare.Pages
 
                         if (list[i] == string.Empty)
                         {
-                            // After RemoveAt the next item moves into index i and is not checked
-                            // in this pass.
+                            // After RemoveAt the next item moves into index i, so i steps back to
+                            // check it too.
                             list.RemoveAt(i);
+                            i--;
                         }
                     }
 
