@@ -392,7 +392,7 @@ namespace ContactShare
 
         public bool Execute(ReceivedVCardItem item)
         {
-            string param = string.Format("app://5B04B775-356B-4AA0-AAF8-6491FFEA5627/Default?ObexFilePath=" + item.FilePath);
+            string param = string.Format("app://5B04B775-356B-4AA0-AAF8-6491FFEA5627/Default?ObexFilePath={0}", item.FilePath);
 
             nsh_com_service_t.launch_application(param);
 

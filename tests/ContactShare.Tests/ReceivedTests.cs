@@ -89,11 +89,18 @@ namespace ContactShare.Tests
                 File.WriteAllText(Path.Combine(host.Root, "new.vcf"), "BEGIN:VCARD\r\nFN:New\r\nEND:VCARD\r\n");
                 File.WriteAllText(Path.Combine(host.Root, "newer.vcf"), "BEGIN:VCARD\r\nFN:Newer\r\nEND:VCARD\r\n");
 
-                string output = host.Run(string.Join("\n", "select PivotItem 1",
-                    "receive +44 " + Path.Combine(host.Root, "new.vcf"), "receive +45 " + Path.Combine(host.Root, "newer.vcf"), "wait 31"));
+                File.WriteAllText(Path.Combine(host.Root, "newest.vcf"), "BEGIN:VCARD\r\nFN:Newest\r\nEND:VCARD\r\n");
 
-                Assert.Contains("RcvdPivotItemListBox: list\n    [0]   Newer | cards from +45\n    [1]   New | cards from +44\n    [2]   Old", Host.LastScreen(output));
-                Assert.Equal(2, Regex.Matches(output, "phone: vibrate").Count);
+                // Coming back from the details page keeps the one 30 second refresh.
+                string output = host.Run(string.Join("\n", "wait 20", "select contactListGroups 1", "back", "select PivotItem 1",
+                    "receive +44 " + Path.Combine(host.Root, "new.vcf"), "receive +45 " + Path.Combine(host.Root, "newer.vcf"), "wait 11",
+                    "receive +46 " + Path.Combine(host.Root, "newest.vcf"), "wait 25", "wait 5"));
+
+                string[] screens = output.Split("> ");
+                Assert.Contains("RcvdPivotItemListBox: list\n    [0]   Newer | cards from +45\n    [1]   New | cards from +44\n    [2]   Old", screens[7]);
+                Assert.Contains("RcvdPivotItemListBox: list\n    [0]   Newer", screens[9]);
+                Assert.Contains("RcvdPivotItemListBox: list\n    [0]   Newest | cards from +46\n    [1]   Newer", Host.LastScreen(output));
+                Assert.Equal(3, Regex.Matches(output, "phone: vibrate").Count);
             }
         }
     }

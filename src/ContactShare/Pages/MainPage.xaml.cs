@@ -37,6 +37,7 @@ namespace ContactShare
         private List<VCardContact> source;
         private Contacts contacts;
         private ChinesePinyin cp;
+        private DispatcherTimer timer;
 
         // Constructor
         public MainPage()
@@ -499,8 +500,12 @@ namespace ContactShare
 
         private void DeleteOperation()
         {
-            // A new worker replaces the previous one on each call, so IsBusy below is checked on
-            // the fresh worker.
+            // A worker that is still busy is not replaced; it deletes what was queued meanwhile, and
+            // its completion starts another worker for what it missed.
+            if (null != ReceivedVCardItemModel.DeleteOperationBackgroundWorker && ReceivedVCardItemModel.DeleteOperationBackgroundWorker.IsBusy)
+            {
+                return;
+            }
             ReceivedVCardItemModel.DeleteOperationBackgroundWorker = new BackgroundWorker() { 
                 WorkerReportsProgress = true, 
                 WorkerSupportsCancellation = true };
@@ -518,6 +523,10 @@ namespace ContactShare
             ReceivedVCardItemModel.DeleteOperationBackgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((s, e1) =>
             {
                 // no need to save for update these data
+                if (0 < App.ReceivedVCardViewModel.DeleteList.Count)
+                {
+                    DeleteOperation();
+                }
             });
 
             if (false == ReceivedVCardItemModel.DeleteOperationBackgroundWorker.IsBusy)
@@ -583,10 +592,14 @@ namespace ContactShare
         #region Load Model
         /// <summary>
         /// bStartup is passed to LoadData; the worker is replaced on each call, every 30 seconds
-        /// after startup.
+        /// after startup, unless the previous load is still running.
         /// </summary>
         private void PrepareView(ReceivedVCardItemModel.DataLoadType type, bool bStartup=false)
         {
+            if (null != ReceivedVCardItemModel.BackgroundWorker && ReceivedVCardItemModel.BackgroundWorker.IsBusy)
+            {
+                return;
+            }
             ReceivedVCardItemModel.BackgroundWorker = new BackgroundWorker() { WorkerReportsProgress = true };
             ReceivedVCardItemModel.BackgroundWorker.DoWork += new DoWorkEventHandler((s, e) =>
             {
@@ -605,8 +618,8 @@ namespace ContactShare
                             App.ReceivedVCardViewModel.FlushNewData();
                         }
 
-                        // This block runs once, after the first load, so the 30 second timer
-                        // starts only once.
+                        // This block runs after the first load each time the page is loaded;
+                        // the 30 second timer starts only once.
                         if (false == receivedVCardsLoadAtStartup)
                         {
                             receivedVCardsLoadAtStartup = true;
@@ -631,10 +644,14 @@ namespace ContactShare
         // periodic timer
         private void StartPeriodicTask()
         {
+            // The timer is kept, so a page that is loaded again does not start a second one; it
+            // runs for the rest of the page's life.
+            if (null != timer)
+            {
+                return;
+            }
             // 30000ms -> 30 sec, normal speed for UI
-            DispatcherTimer timer = new DispatcherTimer() { Interval = new TimeSpan(0, 0, 0, 0, 30000) };
-            // The timer is not stored, so it runs for the rest of the app's life and cannot be
-            // stopped here.
+            timer = new DispatcherTimer() { Interval = new TimeSpan(0, 0, 0, 0, 30000) };
             timer.Tick += new EventHandler(PeriodicTaskHandler);
             timer.Start();
         }
