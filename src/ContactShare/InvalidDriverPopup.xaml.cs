@@ -18,11 +18,11 @@ namespace ContactShare
             InitializeComponent();
 
             var tmpVisibility = Visibility.Visible;
-            // Resources here is this control's own dictionary. When the key is absent, the
+            // The theme key lives in the application's resources. When the key is absent, the
             // background keeps whatever the XAML gives it.
-            if (Resources != null && Resources["PhoneDarkThemeVisibility"] != null)
+            if (Application.Current.Resources != null && Application.Current.Resources["PhoneDarkThemeVisibility"] != null)
             {
-                tmpVisibility = (Visibility)Resources["PhoneDarkThemeVisibility"];
+                tmpVisibility = (Visibility)Application.Current.Resources["PhoneDarkThemeVisibility"];
 
                 // Visible means the dark theme is active, so the popup gets a near-black
                 // background; otherwise it gets a light grey one.

@@ -218,6 +218,8 @@ namespace System.Windows
             Resources["PhoneBackgroundBrush"] = new SolidColorBrush(Colors.Black);
             Resources["PhoneForegroundBrush"] = new SolidColorBrush(Colors.White);
             Resources["PhoneAccentBrush"] = new SolidColorBrush(Color.FromArgb(255, 27, 161, 226));
+            // The stand-in phone is in the dark theme.
+            Resources["PhoneDarkThemeVisibility"] = Visibility.Visible;
         }
 
         public static Application Current { get; private set; }
