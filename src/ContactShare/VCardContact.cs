@@ -31,8 +31,8 @@ namespace ContactShare
 
         public BitmapImage Image
         {
-            // Each access opens a new picture stream and decodes a new bitmap; callers should
-            // cache the result.
+            // Each access opens a new picture stream, decodes a new bitmap and closes the stream;
+            // callers should cache the result.
             get
             {
                 var bitmapImage = new BitmapImage();
@@ -54,6 +54,10 @@ namespace ContactShare
                 catch
                 {
                     return null;
+                }
+                finally
+                {
+                    stream.Dispose();
                 }
             }
         }
@@ -77,13 +81,15 @@ namespace ContactShare
             {
                 IList<BitmapImage> pictures = new List<BitmapImage>();
 
-                // GetPicture is called twice, once to test and once to load, so two streams are
-                // opened. Unlike Image, a decode failure here is not caught.
-                if (null != Contact.GetPicture())
+                // One stream is opened, tested, loaded and closed. Unlike Image, a decode failure
+                // here is not caught.
+                Stream picture = Contact.GetPicture();
+                if (null != picture)
                 {
                     var bitmapImage = new BitmapImage();
 
-                    bitmapImage.SetSource(Contact.GetPicture());
+                    bitmapImage.SetSource(picture);
+                    picture.Dispose();
 
                     pictures.Add(bitmapImage);
                 }

@@ -187,10 +187,16 @@ namespace ContactShare
             // form.
             if (photoStream != null && photoStream.Length > 0)
             {
-                // The whole stream is read from its current position into one array. Its length
-                // must fit in an int.
+                // The whole stream is read from its start into one array, however many reads that
+                // takes. Its length must fit in an int.
                 byte[] bytes = new byte[photoStream.Length];
-                photoStream.Read(bytes, 0, bytes.Length);
+                photoStream.Position = 0;
+                int read = 0;
+                int n;
+                while (read < bytes.Length && 0 < (n = photoStream.Read(bytes, read, bytes.Length - read)))
+                {
+                    read += n;
+                }
 
                 builder.AppendLine("PHOTO;TYPE=JPEG;ENCODING=BASE64:");
                 string base64photo = Convert.ToBase64String(bytes);
@@ -451,7 +457,7 @@ namespace ContactShare
                 foreach (string selectedNote in selectedNotes)
                 {
                     builder.Append("NOTE;ENCODING=8BIT;CHARSET=UTF-8:");
-                    selectedNote.ToCharArray();
+                    selectedNote?.ToCharArray();
                     // Null or empty notes still write a NOTE line with no value.
                     AppendInUTF8(builder, selectedNote);
                     builder.AppendLine();
