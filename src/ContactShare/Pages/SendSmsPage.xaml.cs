@@ -869,9 +869,10 @@ namespace ContactShare.Pages
                             }
                             if (!found)
                             {
-                                // After RemoveAt the following recipient moves into index ri and
-                                // is skipped in this pass.
+                                // After RemoveAt the following recipient moves into index ri, so
+                                // ri steps back to check it too.
                                 recipients.RemoveAt(ri);
+                                ri--;
                             }
                             else
                             {
@@ -887,6 +888,7 @@ namespace ContactShare.Pages
                                 if (foundCount < rc)
                                 {
                                     recipients.RemoveAt(foundIndex);
+                                    ri--;
                                 }
                             }
                         }
