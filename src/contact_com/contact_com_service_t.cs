@@ -44,7 +44,7 @@ namespace contact_com
             // Any exception here is swallowed and leaves the service null.
             try {
                 uint reg = Microsoft.Phone.InteropServices.ComBridge.RegisterComDll("contact_com.dll", new Guid(ComGuids.CLSID_contact_com_t));
-                if (reg == 0) {
+                if (reg == S_OK) {
                     service = new contact_com_t();
                 }
             }

@@ -30,10 +30,6 @@ namespace nsh_com
 
         }
 
-        /// <summary>
-        /// The constructor compares the registration result with the literal 0, which is the same
-        /// value.
-        /// </summary>
         public const uint S_OK = 0;
 
 
@@ -58,7 +54,7 @@ namespace nsh_com
                 uint reg = Microsoft.Phone.InteropServices.ComBridge.RegisterComDll("nsh_com.dll", new Guid(ComGuids.CLSID_nsh_com_t));
                 // The object is created only when registration reports zero; any other return code
                 // leaves the service null.
-                if (reg == 0) {
+                if (reg == S_OK) {
                     service = new nsh_com_t();
                 }
             }

@@ -575,10 +575,10 @@ namespace ContactShare.Pages
 
                         for (int i = 0; i < s.Count(all => true); i++)
                         {
-                            // A status value of 0 or error_sending marks the whole send as failed.
-                            // The break leaves only this message's loop; the remaining messages
-                            // are still checked.
-                            if ((int)s[i] == 0 ||
+                            // A status of not_sent or error_sending marks the whole send as
+                            // failed. The break leaves only this message's loop; the remaining
+                            // messages are still checked.
+                            if (nsh_com.nsh_com_service_t.datagram_status_t.not_sent == s[i] ||
                                 nsh_com.nsh_com_service_t.datagram_status_t.error_sending == s[i])
                             {
                                 isError = true;

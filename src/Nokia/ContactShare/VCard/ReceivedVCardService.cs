@@ -41,7 +41,7 @@ namespace Nokia.ContactShare.VCard
             {
                 // Registration returns zero on success; only then is the receiver object created.
                 uint reg = Microsoft.Phone.InteropServices.ComBridge.RegisterComDll("test_com.dll", new Guid(ComGuids.CLSID_VCardReceiver));
-                if (reg == 0)
+                if (reg == S_OK)
                 {
                     receiveService = new VCardReceiver();
                 }

@@ -38,7 +38,7 @@ namespace Nokia.ContactShare.VCard
             {
                 // Only a zero result leads to creating the sender object.
                 uint reg = Microsoft.Phone.InteropServices.ComBridge.RegisterComDll("nsh_com.dll", new Guid(ComGuids.CLSID_MessageSender));
-                if (reg == 0)
+                if (reg == S_OK)
                 {
                     service = new MessageSender();
                 }
