@@ -143,9 +143,6 @@ namespace ContactShare
                 {
                     using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                     {
-                        // The result is unused.
-                        var tmpUserStoreObj = store.ToString();
-
                         using (IsolatedStorageFileStream stream = store.OpenFile("NSH.xml",
                                                                                          System.IO.FileMode.Open))
                         {

@@ -457,7 +457,6 @@ namespace ContactShare
                 foreach (string selectedNote in selectedNotes)
                 {
                     builder.Append("NOTE;ENCODING=8BIT;CHARSET=UTF-8:");
-                    selectedNote?.ToCharArray();
                     // Null or empty notes still write a NOTE line with no value.
                     AppendInUTF8(builder, selectedNote);
                     builder.AppendLine();

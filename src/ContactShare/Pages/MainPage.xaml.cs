@@ -61,9 +61,6 @@ namespace ContactShare
                 {
 
                     #region to update setting here
-                    // This value is never read; progress visibility is decided inside
-                    // ToggleProgressBar from the two load flags.
-                    Boolean bProgressVisible = SystemTray.ProgressIndicator == null ? false : true;
                     // Both load flags are false at this point, so the indicator is shown until
                     // both lists finish loading.
                     ToggleProgressBar();
