@@ -412,28 +412,28 @@ namespace ContactShare.Pages
         {
             if (null != e.Results)
             {
-                List<Contact> con2 = new List<Contact>();
+                List<Contact> contactsWithNumbers = new List<Contact>();
 
                 if (0 < e.Results.Count(r => true))
                 {
-                    foreach (Contact Contacts in e.Results)
+                    foreach (Contact contact in e.Results)
                     {
-                        if (0 < Contacts.PhoneNumbers.Count(pl => true))
+                        if (0 < contact.PhoneNumbers.Count(pl => true))
                         {
-                            con2.Add(Contacts);
+                            contactsWithNumbers.Add(contact);
                         }
                     }
                 }
 
-                if (0 < con2.Count)
+                if (0 < contactsWithNumbers.Count)
                 {
                     ContactSearchResults.Clear();
-                    foreach (Contact Contacts in con2)
+                    foreach (Contact contact in contactsWithNumbers)
                     {
                         NameNumber result
                             = new NameNumber(
-                                    Contacts.DisplayName,
-                                    Contacts.PhoneNumbers.ElementAt(0).PhoneNumber
+                                    contact.DisplayName,
+                                    contact.PhoneNumbers.ElementAt(0).PhoneNumber
                                 );
 
                         ContactSearchResults.Add(result);
